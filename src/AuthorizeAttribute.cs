@@ -1,0 +1,11 @@
+using Microsoft.AspNetCore.Mvc;
+
+namespace DALTATO.ApiCoreBase
+{
+    public class AuthorizeAttribute : TypeFilterAttribute
+    {
+        public AuthorizeAttribute():base(typeof(AuthorizeFilter))
+        {
+        }
+    }
+}
