@@ -206,7 +206,7 @@ namespace DALTATO.ApiCoreBase
                     problemDetails = FillProblemDetails(ex, HttpStatusCode.Conflict, "");
                     break;
                 case "DALTATO.Exceptions.ServerErrorException":
-                    string serverMsg = await LogException(ex);
+                    string serverMsg = await LogException(ex, branchId);
                     problemDetails = FillProblemDetails(ex, HttpStatusCode.ExpectationFailed, serverMsg);
                     break;
                 case "DALTATO.Exceptions.UnAuthorizedException":
@@ -216,7 +216,7 @@ namespace DALTATO.ApiCoreBase
                     problemDetails = FillProblemDetails(ex, HttpStatusCode.InternalServerError, "");
                     break;
                 default:
-                    string exMsg = await LogException(ex);
+                    string exMsg = await LogException(ex, branchId);
                     problemDetails = FillProblemDetails(ex, HttpStatusCode.InternalServerError, exMsg);
                     break;
             }
