@@ -231,10 +231,7 @@ namespace DALTATO.ApiCoreBase
             ProblemDetails result = new ProblemDetails 
             {
                 Status = (int)httpStatusCode,
-                Type = ex.ToString(),
                 Title = string.IsNullOrEmpty(msg) ? ex.Message : msg,
-                Detail = ex.Source,
-                Instance = ex.StackTrace
             };
 
             return result;

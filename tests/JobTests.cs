@@ -84,6 +84,8 @@ namespace DALTATO.ApiCoreBase.Tests
                 Assert.Equal(ex.Message, ((ProblemDetails)result.Value).Title);
                 Assert.Equal("application/problem+json", Assert.Single(result.ContentTypes));
             }
+            ProblemDetails thrown = (ProblemDetails)(await new Probe().ProblemOf(Record.Exception((Action)(() => throw new NotExistException("j"))))).Value;
+            Assert.Equal((null, null, null), (thrown.Type, thrown.Detail, thrown.Instance));
         }
 
         [Fact]
