@@ -29,7 +29,7 @@ namespace DALTATO.ApiCoreBase.Tests
         public Task<ObjectResult> ProblemOf(Exception ex, int? branchId = null) => GetProblem(ex, branchId);
     }
 
-    public class JobTests
+    public class ControllerBaseTests
     {
         [Fact]
         public async Task Authorize_refuses_unauthenticated_and_runs_for_bearer_user()
