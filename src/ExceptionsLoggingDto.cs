@@ -11,15 +11,12 @@ namespace DALTATO.ApiCoreBase
         public string ExceptionMessage { get; set; }
         public Exception Exception { get; set; }
         public static ExceptionsLoggingDto CreateFactory(Exception ex, int? branchId) {
-            DateTime _CreationDate = DateTime.Now;
-            ExceptionsLoggingDto _ExceptionsLoggingDto = new ExceptionsLoggingDto {
+            return new ExceptionsLoggingDto {
                 ExceptionMessage = JsonConvert.SerializeObject(ex),
                 Id = new Guid(), 
-                CreationDate = _CreationDate,
+                CreationDate = DateTime.Now,
                 BranchId = branchId
             };
-
-            return _ExceptionsLoggingDto;
         }
     }
 }
